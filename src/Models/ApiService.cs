@@ -42,6 +42,39 @@ namespace MiviFen.Models
 
         public string apikey = "YOUR_GOOGLE_MAPS_API_KEY";
 
+        /// <summary>
+        /// Base of Google's Maps web services (geocode, place autocomplete, place details).
+        /// </summary>
+        public string mapsUrl = "https://maps.googleapis.com/";
+
+        /// <summary>
+        /// The one address setting: the environment variable MIVIFEN_SERVER, e.g.
+        /// http://127.0.0.1:5080. When it is set, the API (url), the images (imgUrl), Google's Maps
+        /// web services (mapsUrl, MapsBase) and the payment page (PaymentBase) are all asked at that
+        /// server instead of at the real addresses, which stay the defaults. It is read each time,
+        /// so it applies to every ApiService created after it is set.
+        /// </summary>
+        public static string Server
+        {
+            get { return Environment.GetEnvironmentVariable("MIVIFEN_SERVER")?.TrimEnd('/'); }
+        }
+
+        /// <summary>
+        /// mapsUrl for code that has no ApiService instance (SearchModel.Places).
+        /// </summary>
+        public static string MapsBase
+        {
+            get { return string.IsNullOrEmpty(Server) ? "https://maps.googleapis.com/" : Server + "/"; }
+        }
+
+        /// <summary>
+        /// Base of the payment gateway's pages (PaymentGateway).
+        /// </summary>
+        public static string PaymentBase
+        {
+            get { return string.IsNullOrEmpty(Server) ? "https://payment.store.example/" : Server + "/"; }
+        }
+
 
         public ApiService()
         {
@@ -52,6 +85,12 @@ namespace MiviFen.Models
             // Sent as a default header, so every request on this client carries the code without
             // each method adding it.
             _Client.DefaultRequestHeaders.Add("APICODE", "YOUR_API_CODE");
+            if (!string.IsNullOrEmpty(Server))
+            {
+                url = Server + "/api/";
+                imgUrl = Server;
+                mapsUrl = MapsBase;
+            }
         }
 
         #region Login

@@ -134,7 +134,7 @@ namespace MiviFen.User
                 try
                 {
                     HttpClient httpClient = new HttpClient();
-                    string url = "https://maps.googleapis.com/maps/api/geocode/json?latlng=" + e.Position.Target.Latitude.ToString() + "," + e.Position.Target.Longitude.ToString() + "&key=" + service.apikey + "";
+                    string url = service.mapsUrl + "maps/api/geocode/json?latlng=" + e.Position.Target.Latitude.ToString() + "," + e.Position.Target.Longitude.ToString() + "&key=" + service.apikey + "";
                     var getLocationsResponse = await httpClient.GetAsync(url);
                     if (getLocationsResponse.IsSuccessStatusCode)
                     {

@@ -249,7 +249,7 @@ namespace MiviFen.User
                     var location = await Geolocation.GetLocationAsync(request, cancellationToken.Token);
 
                     HttpClient client = new HttpClient();
-                    var geoResponse = await client.GetAsync("https://maps.googleapis.com/maps/api/geocode/json?latlng="
+                    var geoResponse = await client.GetAsync(service.mapsUrl + "maps/api/geocode/json?latlng="
                     + location.Latitude + "," + location.Longitude + "&key=" + service.apikey);
                     if (geoResponse.IsSuccessStatusCode)
                     {

@@ -312,7 +312,7 @@ namespace MiviFen.User
 
                         HttpClient client = new HttpClient();
 
-                        var url = "https://maps.googleapis.com/maps/api/geocode/json?latlng=" + location.Latitude + "," + location.Longitude + "&key=" + service.apikey;
+                        var url = service.mapsUrl + "maps/api/geocode/json?latlng=" + location.Latitude + "," + location.Longitude + "&key=" + service.apikey;
 
                         var response1 = await client.GetAsync(url);
 

@@ -160,7 +160,7 @@ namespace MiviFen.User
             try
             {
                 HttpClient client = new HttpClient();
-                var url = $"https://maps.googleapis.com/maps/api/geocode/json?latlng={e.Position.Target.Latitude.ToString()},{e.Position.Target.Longitude.ToString()}&key={service.apikey}";
+                var url = $"{service.mapsUrl}maps/api/geocode/json?latlng={e.Position.Target.Latitude.ToString()},{e.Position.Target.Longitude.ToString()}&key={service.apikey}";
                 var response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {

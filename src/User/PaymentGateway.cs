@@ -10,7 +10,7 @@ namespace MiviFen.User {
         
         bool done = false;
         ApiService service = new ApiService();
-        string paytmurl = "https://payment.store.example/Home/CreatePayment/";
+        string paytmurl = ApiService.PaymentBase + "Home/CreatePayment/";
         int CustOrdID;
 
         public PaymentGateway(int _CustOrderID)

@@ -168,7 +168,7 @@ namespace MiviFen.User
 
                 // Reverse-geocodes the map centre at the moment the camera stops, because the
                 // fixed pin image sits over the centre of the map row and marks that spot.
-                var baseURL = "https://maps.googleapis.com/maps/api/geocode/json?latlng="
+                var baseURL = service.mapsUrl + "maps/api/geocode/json?latlng="
                     + e.Position.Target.Latitude.ToString() + "," + e.Position.Target.Longitude.ToString()
                     + "&key=" + service.apikey;
 
@@ -322,7 +322,7 @@ namespace MiviFen.User
 
                 var client = new HttpClient();
 
-                var baseURL = "https://maps.googleapis.com/maps/api/geocode/json?latlng="
+                var baseURL = service.mapsUrl + "maps/api/geocode/json?latlng="
                     + location.Latitude.ToString() + "," + location.Longitude.ToString()
                     + "&key=" + service.apikey;
 

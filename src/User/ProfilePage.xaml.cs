@@ -1,5 +1,4 @@
 using MiviFen.Models.Entities;
-using MiviFen.ResponseModel;
 using Newtonsoft.Json;
 using System;
 using Xamarin.Essentials;

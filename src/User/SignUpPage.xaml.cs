@@ -339,7 +339,7 @@ namespace MiviFen.User
             {
                 var locator = await Plugin.Geolocator.CrossGeolocator.Current.GetPositionAsync();
                 var client = new HttpClient();
-                var Url = "https://maps.googleapis.com/maps/api/geocode/json" +
+                var Url = service.mapsUrl + "maps/api/geocode/json" +
                     "?latlng=" + locator.Latitude.ToString() + "," + locator.Longitude.ToString() +
                     "&key=" + service.apikey;
                 var response = await client.GetAsync(Url);

@@ -14,7 +14,6 @@ using MiviFen.SearchModel;
 using MiviFen.Popups;
 using MiviFen.User;
 using Rg.Plugins.Popup.Extensions;
-using MiviFen.Helpers;
 
 namespace MiviFen.Vendor
 {
@@ -116,7 +115,7 @@ namespace MiviFen.Vendor
             try
             {
                 HttpClient httpClient = new HttpClient();
-                var url = "https://maps.googleapis.com/maps/api/geocode/json?latlng=" + e.Position.Target.Latitude.ToString() + "," + e.Position.Target.Longitude.ToString() + "&key=" + service.apikey;
+                var url = service.mapsUrl + "maps/api/geocode/json?latlng=" + e.Position.Target.Latitude.ToString() + "," + e.Position.Target.Longitude.ToString() + "&key=" + service.apikey;
                 var response = await httpClient.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {
@@ -314,7 +313,7 @@ namespace MiviFen.Vendor
                 if (orderResult.isSuccess)
                 {
                     customerOrderDetail = orderResult.Data;
-                    await Navigation.PushAsync(new VendorsPayment(customerOrderDetail));
+                    await Navigation.PushAsync(new PaymentPage(customerOrderDetail));
                     // The cart is cleared only after the payment page is pushed, so a failed order
                     // keeps the cart intact.
                     await App.SQLiteDb.ClearAllAsync();
@@ -463,7 +462,7 @@ namespace MiviFen.Vendor
                 if (orderResult.isSuccess)
                 {
                     customerOrderDetail = orderResult.Data;
-                    await Navigation.PushAsync(new VendorsPayment(customerOrderDetail));
+                    await Navigation.PushAsync(new PaymentPage(customerOrderDetail));
                     await App.SQLiteDb.ClearAllAsync();
                 }
                 else

@@ -1,7 +1,5 @@
-using MiviFen.Common;
 using MiviFen.Models.Entities;
 using System;
-using MiviFen.Utilities;
 using Xamarin.Essentials;
 using MiviFen.Models;
 using Xamarin.Forms;

@@ -1,4 +1,3 @@
-using MiviFen.DatabaseFiles;
 using MiviFen.Models;
 using MiviFen.Models.Entities;
 using MiviFen.Popups;
