@@ -116,6 +116,18 @@ namespace MiviFen.Phone
             return error == null ? screen : "error: " + error + "\n" + screen;
         }
 
+        // Runs code on the UI loop as a caller in the app would (e.g. pushing a page that no
+        // screen opens), until the app is idle; returns the screen.
+        public string Run(Action action)
+        {
+            if (stopped)
+                return "error: the phone is off";
+            notices.Clear();
+            Loop.Post(_ => action(), null);
+            Settle();
+            return Screen();
+        }
+
         // The screen now: the top page and each open popup as a tree of their visible views, then
         // what the phone opened, then the alerts waiting for an answer.
         public string Screen() => Loop.Borrow(RenderScreen);

@@ -460,6 +460,9 @@ namespace MiviFen.Phone
             yield return node.Name;
             if (node.Element is VisualElement && node.Row == null)
                 yield return node.Element.StyleId;
+            // A switch or check box shows no text of its own: "tap Switch" finds the first one.
+            if (node.Element is Switch || node.Element is CheckBox)
+                yield return node.Element.GetType().Name;
         }
     }
 
