@@ -239,7 +239,8 @@ public static class ServerApp
                 if (!s.InServiceArea(pLat, pLng) || !s.InServiceArea(dLat, dLng))
                     return Fail("Currently Delivery Service available in Hyderabad Only");
                 var categoryId = m.CustomerOrder.CategoryId ?? 0;
-                if (s.Categories.All(c => c.CategoryId != categoryId)) return Fail("Please select a valid category");
+                // 0 = no category chosen (the older OrderSummaryPage builds its category picker hidden).
+                if (categoryId != 0 && s.Categories.All(c => c.CategoryId != categoryId)) return Fail("Please select a valid category");
                 if (m.CustomerOrder.isCOD == true && (m.CustomerOrder.CODAmount ?? 0) <= 0) return Fail("Please enter COD Amount");
 
                 var km = s.RoadKm(pLat, pLng, dLat, dLng);
