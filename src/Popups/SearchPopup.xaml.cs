@@ -144,14 +144,14 @@ namespace MiviFen.Popups
 
         private async void Results_List_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            // A null selection also fires when SelectedItem is cleared below; it returns before
+            // pushing a loader that nothing would remove.
+            if (e.SelectedItem == null) return;
 
             Loader loader = new Loader();
             
             await Navigation.PushPopupAsync(loader);
             
-            // A null selection also fires when SelectedItem is cleared below; the loader pushed
-            // above is left open in that case.
-            if (e.SelectedItem == null) return;
 
           
             var item = (AutoCompletePrediction)e.SelectedItem;
