@@ -327,6 +327,13 @@ namespace MiviFen.Phone
                         leaf?.SendAppearing();
                     }
                 }
+                // As on Android, a focused view that gets hidden (itself or a parent) loses the focus.
+                for (Element e = focused; e != null; e = e.Parent)
+                    if (e is VisualElement v && !v.IsVisible)
+                    {
+                        SetFocus(null);
+                        break;
+                    }
             }
             finally
             {
