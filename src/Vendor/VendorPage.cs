@@ -39,8 +39,9 @@ namespace MiviFen.Vendor
         private async void loadData()
         {
             var CList = await App.SQLiteDb.GetItemsListAsync();
-            // Copies saved cart quantities onto the menu items with the same ItemId, so the page
-            // reopens showing what is already in the cart.
+            // Copies saved cart quantities onto the menu items with the same ItemId (the others show
+            // 0), so the page reopens showing what is already in the cart.
+            cartList.ForEach(c => c.Quantity = 0);
             if (CList.Count > 0)
             {
                 foreach (var item in CList)
