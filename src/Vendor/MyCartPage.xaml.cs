@@ -96,8 +96,9 @@ namespace MiviFen.Vendor
         private async void loadmap()
         {
             googleMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Xamarin.Forms.GoogleMaps.Position(Convert.ToDouble("17.387140"),Convert.ToDouble("78.491684")), Xamarin.Forms.GoogleMaps.Distance.FromMiles(0.1)));
-            // Runs each time the map view is opened, so the handler is added again and fires once
-            // per subscription.
+            // Runs each time the map view is opened, so the handler is taken off first to stay
+            // subscribed once.
+            googleMap.CameraIdled -= Map_CameraIdled1;
             googleMap.CameraIdled += Map_CameraIdled1;
         }
         /// <summary>
