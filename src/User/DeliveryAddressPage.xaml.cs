@@ -91,9 +91,9 @@ namespace MiviFen.User
 
                 // A 0.1 mile radius gives a street-level view around the stored coordinates.
                 map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(Convert.ToDouble(deliveryAddress.Lat), Convert.ToDouble(deliveryAddress.Long)), Distance.FromMiles(0.1)), true);
-                // This subscribes again on every LoadContent call (once after the saved addresses
-                // load, again for each search selection), so Map_CameraIdled can run several times
-                // per camera move.
+                // LoadContent runs again for each search selection, so the handler is removed
+                // before it is added, as PackageDetailsPage does.
+                map.CameraIdled -= Map_CameraIdled;
                 map.CameraIdled += Map_CameraIdled;
                 map.MyLocationEnabled = true;
                 // Cleared here; the next accepted reverse-geocode fills it in again.

@@ -129,7 +129,9 @@ namespace MiviFen.User
                 map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(Convert.ToDouble(pickUpAddresss.Lat), Convert.ToDouble(pickUpAddresss.Long)), Distance.FromMiles(0.1)));
                 // Any later camera move, including the MoveToRegion after a search or after the
                 // location tap, raises CameraIdled. That handler then re-runs the city check and
-                // can replace the address text.
+                // can replace the address text. LoadContent runs again for each search selection,
+                // so the handler is removed before it is added, as PackageDetailsPage does.
+                map.CameraIdled -= Map_CameraIdled;
                 map.CameraIdled += Map_CameraIdled;
                 map.MyLocationEnabled = true;
 

@@ -34,6 +34,9 @@ namespace MiviFen.Tests
             s = t.Run("tap Abids");
             Assert.DoesNotContain("popup", s);
             Assert.Contains($"addressEntry text=\"{Abids}\"", s);
+            // The search reloaded the map: a stop outside Hyderabad still alerts once.
+            Assert.Contains("Hyderabad Only", t.Run("map 12.9756,77.6050"));
+            Assert.DoesNotContain("ALERT", t.Run("answer Ok"));
             t.Run("type deliveryMobile 9000000002");
             Assert.Contains("Submit & Calculate Fare", t.Run("tap next"));
 
