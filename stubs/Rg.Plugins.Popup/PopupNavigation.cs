@@ -30,11 +30,12 @@ namespace Rg.Plugins.Popup.Services
             page.SendAppearing();
         }
 
-        // Closes the popup; one that is not open is left alone.
+        // Closes the popup. Removing one that is not open (one that PopAllPopupAsync already
+        // closed, say) throws, as the package does.
         internal void Remove(PopupPage page)
         {
             if (!stack.Remove(page))
-                return;
+                throw new System.InvalidOperationException("The popup is not open: it was never pushed or is already removed.");
             page.SendDisappearing();
         }
 

@@ -514,9 +514,8 @@ public static class ServerApp
         app.MapGet("/maps/api/geocode/json", (HttpRequest r) =>
         {
             if (Q(r, "key") == "") return Results.Json(Denied());
-            // "lat,lng"; a comma-decimal culture sends "17,38,78,49".
+            // "lat,lng" with decimal points; "17,38,78,49" (a comma-decimal culture's) is invalid.
             var parts = Q(r, "latlng").Split(',');
-            if (parts.Length == 4) parts = new[] { parts[0] + "." + parts[1], parts[2] + "." + parts[3] };
             if (parts.Length != 2 || !Store.TryCoord(parts[0], 90, out var lat) || !Store.TryCoord(parts[1], 180, out var lng))
                 return Results.Json(new { status = "INVALID_REQUEST", results = Array.Empty<object>(), error_message = "Invalid request. Invalid 'latlng' parameter." });
             lock (s)
