@@ -137,6 +137,7 @@ namespace MiviFen.Popups
                 return;
             }
 
+            await this.Navigation.RemovePopupPageAsync(loader, true);
             await this.Navigation.PopAllPopupAsync(true);
 
             CustomerAddress newAddress = new CustomerAddress();
@@ -145,7 +146,6 @@ namespace MiviFen.Popups
             newAddress.Address = place.FormattedAddress;
 
             MessagingCenter.Send(this, "", newAddress);
-            await this.Navigation.RemovePopupPageAsync(loader, true);
         }
 
         private async void LoadNewPlace(CustomerAddress _addres)
@@ -153,11 +153,10 @@ namespace MiviFen.Popups
             Loader loader = new Loader();
             await this.Navigation.PushPopupAsync(loader, true);
 
+            await this.Navigation.RemovePopupPageAsync(loader, true);
             await this.Navigation.PopAllPopupAsync(true);
 
             MessagingCenter.Send(this, "", _addres);
-
-            await this.Navigation.RemovePopupPageAsync(loader, true);
         }
 
         private async void BtnBack_Clicked(System.Object sender, System.EventArgs e)

@@ -92,11 +92,12 @@ namespace MiviFen.Popups
                         Loader loader = new Loader();
                         await Navigation.PushPopupAsync(loader);
                         
+                        // The loader goes before PopAllPopupAsync, which would close it too.
+                        await Navigation.RemovePopupPageAsync(loader);
                         await Navigation.PopAllPopupAsync();
                         // Broadcasts the tapped recent address with an empty message name;
                         // subscribers must listen on SearchPopup with that same name.
                         MessagingCenter.Send(this, "", addres);
-                        await Navigation.RemovePopupPageAsync(loader);
 
 
 
@@ -165,8 +166,9 @@ namespace MiviFen.Popups
 
             if (place != null)
             {
-                // Closes every popup, this page and the loader included, before broadcasting the
-                // address.
+                // Removes the loader, then closes every popup, this page included, before
+                // broadcasting the address.
+                await Navigation.RemovePopupPageAsync(loader);
                 await Navigation.PopAllPopupAsync();
             }
             else
@@ -185,7 +187,6 @@ namespace MiviFen.Popups
             // Subscribers get only Lat, Long and Address; CustomerAddressId stays at its default
             // here.
             MessagingCenter.Send(this, "", address);
-            await Navigation.RemovePopupPageAsync(loader);
 
         }
 

@@ -19,8 +19,15 @@ namespace MiviFen.Tests
 
             var s = t.Run("tap addressEntry");
             Assert.Contains("== popup PickUpSearchPopup ==", s);
+            // A suggestion, then a recent address: each closes the popups once.
+            t.Run("type search Abi");
+            s = t.Run("tap Abids");
+            Assert.Contains($"addressEntry text=\"{Abids}\"", s);
+            Assert.DoesNotContain("app error", s);
+            t.Run("tap search.png");
             s = t.Run("tap " + Charminar);
             Assert.Contains($"addressEntry text=\"{Charminar}\"", s);
+            Assert.DoesNotContain("app error", s);
             t.Run("type pickMobile 90000000");
             Assert.Contains("Mobile Number is Incorrect", t.Run("tap next"));
             t.Run("answer Ok");
@@ -30,9 +37,15 @@ namespace MiviFen.Tests
             Assert.Contains("Hyderabad Only", t.Run("map 12.9756,77.6050"));
             t.Run("answer Ok");
             t.Run("tap addressEntry");
+            s = t.Run("tap " + Charminar);
+            Assert.Contains($"addressEntry text=\"{Charminar}\"", s);
+            Assert.DoesNotContain("app error", s);
+            t.Run("tap deliveryMobile");
+            t.Run("tap addressEntry");
             t.Run("type search Abi");
             s = t.Run("tap Abids");
             Assert.DoesNotContain("popup", s);
+            Assert.DoesNotContain("app error", s);
             Assert.Contains($"addressEntry text=\"{Abids}\"", s);
             // The search reloaded the map: a stop outside Hyderabad still alerts once.
             Assert.Contains("Hyderabad Only", t.Run("map 12.9756,77.6050"));
