@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Net.Http;
@@ -134,7 +135,7 @@ namespace MiviFen.User
                 try
                 {
                     HttpClient httpClient = new HttpClient();
-                    string url = service.mapsUrl + "maps/api/geocode/json?latlng=" + e.Position.Target.Latitude.ToString() + "," + e.Position.Target.Longitude.ToString() + "&key=" + service.apikey + "";
+                    string url = service.mapsUrl + "maps/api/geocode/json?latlng=" + e.Position.Target.Latitude.ToString(CultureInfo.InvariantCulture) + "," + e.Position.Target.Longitude.ToString(CultureInfo.InvariantCulture) + "&key=" + service.apikey + "";
                     var getLocationsResponse = await httpClient.GetAsync(url);
                     if (getLocationsResponse.IsSuccessStatusCode)
                     {

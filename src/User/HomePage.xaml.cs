@@ -9,6 +9,7 @@ using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
 using Rg.Plugins.Popup.Extensions;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -250,7 +251,7 @@ namespace MiviFen.User
 
                     HttpClient client = new HttpClient();
                     var geoResponse = await client.GetAsync(service.mapsUrl + "maps/api/geocode/json?latlng="
-                    + location.Latitude + "," + location.Longitude + "&key=" + service.apikey);
+                    + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture) + "&key=" + service.apikey);
                     if (geoResponse.IsSuccessStatusCode)
                     {
                         var geoData = await geoResponse.Content.ReadAsStringAsync();

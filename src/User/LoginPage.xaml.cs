@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using MiviFen.Custom;
@@ -312,7 +313,7 @@ namespace MiviFen.User
 
                         HttpClient client = new HttpClient();
 
-                        var url = service.mapsUrl + "maps/api/geocode/json?latlng=" + location.Latitude + "," + location.Longitude + "&key=" + service.apikey;
+                        var url = service.mapsUrl + "maps/api/geocode/json?latlng=" + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture) + "&key=" + service.apikey;
 
                         var response1 = await client.GetAsync(url);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -160,7 +161,7 @@ namespace MiviFen.User
             try
             {
                 HttpClient client = new HttpClient();
-                var url = $"{service.mapsUrl}maps/api/geocode/json?latlng={e.Position.Target.Latitude.ToString()},{e.Position.Target.Longitude.ToString()}&key={service.apikey}";
+                var url = $"{service.mapsUrl}maps/api/geocode/json?latlng={e.Position.Target.Latitude.ToString(CultureInfo.InvariantCulture)},{e.Position.Target.Longitude.ToString(CultureInfo.InvariantCulture)}&key={service.apikey}";
                 var response = await client.GetAsync(url);
                 if (response.IsSuccessStatusCode)
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -171,7 +172,7 @@ namespace MiviFen.User
                 // Reverse-geocodes the map centre at the moment the camera stops, because the
                 // fixed pin image sits over the centre of the map row and marks that spot.
                 var baseURL = service.mapsUrl + "maps/api/geocode/json?latlng="
-                    + e.Position.Target.Latitude.ToString() + "," + e.Position.Target.Longitude.ToString()
+                    + e.Position.Target.Latitude.ToString(CultureInfo.InvariantCulture) + "," + e.Position.Target.Longitude.ToString(CultureInfo.InvariantCulture)
                     + "&key=" + service.apikey;
 
                 var response = await client.GetAsync(baseURL);
@@ -325,7 +326,7 @@ namespace MiviFen.User
                 var client = new HttpClient();
 
                 var baseURL = service.mapsUrl + "maps/api/geocode/json?latlng="
-                    + location.Latitude.ToString() + "," + location.Longitude.ToString()
+                    + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture)
                     + "&key=" + service.apikey;
 
                 var response = await client.GetAsync(baseURL);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using MiviFen.Custom;
 using MiviFen.Popups;
@@ -302,11 +303,17 @@ namespace MiviFen.User
                     // make Properties.Add throw.
                     Application.Current.Properties.Clear();
                     Application.Current.Properties.Add("UserData", serialize);
-                    // The location is looked up only when permission already exists. Otherwise the
-                    // home screen opens without a stored "UserLocation".
+                    // The location is looked up only when permission already exists. Otherwise, or
+                    // when the lookup fails, the home screen opens without a stored "UserLocation".
                     if (await GetLocationPermission())
                     {
-                        await GetLocation();
+                        try
+                        {
+                            await GetLocation();
+                        }
+                        catch (Exception)
+                        {
+                        }
                     }
                     // The wallet popup is not awaited, so the home page push below starts right
                     // away and the popup appears over it.
@@ -340,7 +347,7 @@ namespace MiviFen.User
                 var locator = await Plugin.Geolocator.CrossGeolocator.Current.GetPositionAsync();
                 var client = new HttpClient();
                 var Url = service.mapsUrl + "maps/api/geocode/json" +
-                    "?latlng=" + locator.Latitude.ToString() + "," + locator.Longitude.ToString() +
+                    "?latlng=" + locator.Latitude.ToString(CultureInfo.InvariantCulture) + "," + locator.Longitude.ToString(CultureInfo.InvariantCulture) +
                     "&key=" + service.apikey;
                 var response = await client.GetAsync(Url);
                 if (response.IsSuccessStatusCode)

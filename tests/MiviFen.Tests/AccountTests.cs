@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using Xunit;
 
@@ -9,6 +10,15 @@ namespace MiviFen.Tests
         const string NewMobile = "9123456789";
 
         static bool StoresUser(Harness t) => t.Phone.App.Properties.ContainsKey("UserData");
+
+        static string SignUp(Harness t)
+        {
+            t.Run("tap Sign Up");
+            t.Run("type \"Mobile Number\" " + NewMobile);
+            t.Run("tap Get Otp");
+            t.Run("type Otp " + t.Store.Otps[NewMobile].Otp);
+            return t.Run("tap Submit");
+        }
 
         [Fact]
         public void StartOpensLoginWithoutAStoredUserAndHomeWithOne()
@@ -103,6 +113,33 @@ namespace MiviFen.Tests
             screen = t.Run("tap Login");
             Assert.StartsWith("== HomePage ==", screen);
             Assert.Contains("\"Name\":\"Asha\"", (string)t.Phone.App.Properties["UserData"]);
+        }
+
+        [Fact]
+        public void SignUpOpensHomeWithoutALocationWhenThePositionCannotBeHad()
+        {
+            using var t = new Harness();
+            t.Run("gps none");
+            Assert.StartsWith("== HomePage ==", SignUp(t));
+            Assert.True(StoresUser(t));
+            Assert.False(t.Phone.App.Properties.ContainsKey("UserLocation"));
+        }
+
+        [Fact]
+        public void SignUpOnACommaDecimalPhoneStoresTheGeocodedLocation()
+        {
+            using var t = new Harness();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                SignUp(t);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Contains("Koti, Sultan Bazar", (string)t.Phone.App.Properties["UserLocation"]);
         }
 
         [Fact]
