@@ -155,9 +155,9 @@ namespace MiviFen.User
                     await DisplayAlert("Alert !", ex.Message, "Ok");
                 }
 
-                // After this removal the method continues and calls RemovePopupPageAsync for the
-                // same loader a second time.
+                // The loader is removed here, so the removal below is skipped.
                 await Navigation.RemovePopupPageAsync(loader);
+                return;
 
             }
             await Navigation.RemovePopupPageAsync(loader);
