@@ -36,7 +36,8 @@ namespace MiviFen.User
         List<CustomerAddress> dropPoints = new List<CustomerAddress>();
         Category category;
         List<Category> categorylist;
-        int categoryId;
+        // CategoryPopup sets it; 2 is sent when no category is picked.
+        int categoryId = 2;
         bool isCOD = false;
         bool isSchedule = false;
         string Lat = "";
@@ -206,8 +207,11 @@ namespace MiviFen.User
             var cancellationTokenSource = new CancellationTokenSource();
             var location = await Geolocation.GetLocationAsync(request, cancellationTokenSource.Token);
             // Centres the map on the device's current position at medium accuracy, waiting at most
-            // 10 seconds.
-            googleMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(location.Latitude, location.Longitude), Distance.FromMiles(1.0)), true);
+            // 10 seconds; with no fix (null) the map stays where it is.
+            if (location != null)
+            {
+                googleMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(location.Latitude, location.Longitude), Distance.FromMiles(1.0)), true);
+            }
             await Navigation.RemovePopupPageAsync(loader);
         }
 
@@ -285,14 +289,14 @@ namespace MiviFen.User
         async void TapGestureRecognizer_Tapped_5(object sender, EventArgs e)
         {
             // COD is validated before the address checks, so a missing amount is reported first.
-            // Empty text fails here, while null is tested separately because the entry may never
-            // have been edited.
+            // Empty text or text that is not a number fails here, while null is tested separately
+            // because the entry may never have been edited.
             if (isCOD)
             {
                 var amt = txtAmount.Text;
-                if (amt != null && amt != String.Empty)
+                if (amt != null && amt != String.Empty && double.TryParse(amt, out double codAmount))
                 {
-                    customerOrder.CODAmount = Convert.ToDouble(amt);
+                    customerOrder.CODAmount = codAmount;
                 }
                 else
                 {
@@ -329,9 +333,7 @@ namespace MiviFen.User
                 customerOrder.FromNumber = pickup.Mobile;
                 customerOrder.ToNumber = delivery.Mobile;
                 customerOrder.isCOD = isCOD;
-                // This path sends CategoryId 2 whatever the category popup set. Btnconfirm_Clicked
-                // sends the selected categoryId instead.
-                customerOrder.CategoryId = 2;
+                customerOrder.CategoryId = categoryId;
                 customerOrder.CustomerId = customer.CustomerId;
                 customerOrder.OrderDetailText = txtNotes.Text;
                 customerOrderModel.Customer = customer;
@@ -341,8 +343,8 @@ namespace MiviFen.User
                 ResponseObj<CustomerOrderDetailsModel> response = new ResponseObj<CustomerOrderDetailsModel>();
                 response = await service.CreateOrder(customerOrderModel);
                 // On success the server's order details go straight to PaymentPage. On failure
-                // with no connection the method returns. Otherwise the message is shown and
-                // HomePage is pushed.
+                // with no connection the loader is removed and the method returns. Otherwise the
+                // message is shown and HomePage is pushed.
                 if (response.isSuccess)
                 {
                     customerOrderDetail = response.Data;
@@ -353,6 +355,7 @@ namespace MiviFen.User
                     if (!service.InternetStatus())
                     {
                         await DisplayAlert("Alert !", "Please Check Internet Connectivity", "Ok");
+                        await Navigation.RemovePopupPageAsync(loader);
                         return;
                     }
                     else
@@ -362,9 +365,17 @@ namespace MiviFen.User
                     await Navigation.PushAsync(new HomePage());
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                if (!service.InternetStatus())
+                {
+                    await DisplayAlert("Alert !", "Please Check Internet Connectivity", "Ok");
+                }
+                else
+                {
+                    await service.PushCrashReport(ex);
+                    await DisplayAlert("Alert !", ex.Message, "Ok");
+                }
             }
             await Navigation.RemovePopupPageAsync(loader);
         }
@@ -399,11 +410,13 @@ namespace MiviFen.User
                 if (String.IsNullOrEmpty(pickup.Address))
                 {
                     await DisplayAlert("Elneto", "Please Select Pickup Address", "OK");
+                    await Navigation.RemovePopupPageAsync(loader);
                     return;
                 }
                 if (String.IsNullOrEmpty(delivery.Address))
                 {
                     await DisplayAlert("Elneto", "Please Select Drop Address", "OK");
+                    await Navigation.RemovePopupPageAsync(loader);
                     return;
                 }
                 customerOrder.FromNumber = pickup.Mobile;
@@ -427,6 +440,7 @@ namespace MiviFen.User
                     if (!service.InternetStatus())
                     {
                         await DisplayAlert("Alert !", "Please Check Internet Connectivity", "Ok");
+                        await Navigation.RemovePopupPageAsync(loader);
                         return;
                     }
                     else
@@ -436,9 +450,17 @@ namespace MiviFen.User
                     await Navigation.PushAsync(new HomePage());
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                if (!service.InternetStatus())
+                {
+                    await DisplayAlert("Alert !", "Please Check Internet Connectivity", "Ok");
+                }
+                else
+                {
+                    await service.PushCrashReport(ex);
+                    await DisplayAlert("Alert !", ex.Message, "Ok");
+                }
             }
             await Navigation.RemovePopupPageAsync(loader);
         }

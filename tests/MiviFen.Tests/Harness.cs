@@ -58,6 +58,9 @@ namespace MiviFen.Tests
 
         public string Run(string command) => Phone.Run(command);
 
+        /// <summary>The server stops answering, as when it goes down under the app.</summary>
+        public void StopServer() => server.StopAsync().GetAwaiter().GetResult();
+
         public void Dispose()
         {
             Phone.Stop();

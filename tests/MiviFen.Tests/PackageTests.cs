@@ -82,7 +82,12 @@ namespace MiviFen.Tests
             t.Run("tap packageIcon.png");
             t.Run("tap 1");
             t.Run("map " + Charminar);
-            var screen = t.Run("map " + Bengaluru);
+            // The navigator with no location fix leaves the map where it is.
+            t.Run("gps none");
+            var screen = t.Run("tap navigator.png");
+            Assert.DoesNotContain("app error", screen);
+            Assert.DoesNotContain("popup Loader", screen);
+            screen = t.Run("map " + Bengaluru);
             Assert.Contains("ALERT \"Sorry\": Currently Delivery Service available in Hyderabad Only", screen);
             t.Run("answer Ok");
             screen = t.Run("tap Submit");
@@ -106,6 +111,11 @@ namespace MiviFen.Tests
             t.Run("tap ChekBox");
             var screen = t.Run("tap CONFIRM BOOKING");
             Assert.Contains("Please enter COD Amount", screen);
+            t.Run("answer Ok");
+            t.Run("type txtAmount 2.5.0");
+            screen = t.Run("tap CONFIRM BOOKING");
+            Assert.Contains("Please enter COD Amount", screen);
+            Assert.DoesNotContain("app error", screen);
             t.Run("answer Ok");
             t.Run("type txtAmount 250");
             screen = t.Run("tap CONFIRM BOOKING");
@@ -142,6 +152,26 @@ namespace MiviFen.Tests
             screen = t.Run("tap info.png");
             Assert.Contains("== popup TermsConditionsPopup", screen);
             Assert.Contains("Max 5Kg weight limit", screen);
+            Assert.DoesNotContain("== popup", t.Run("tap outside"));
+            Point(t, "0", Abids, "9000011111");
+            Point(t, "1", Charminar, "9000022222");
+            t.Run("tap CONFIRM BOOKING");
+            Assert.Equal(3, t.Store.Orders.Single().CategoryId);
+        }
+
+        [Fact]
+        public void ABookingTheServerDoesNotAnswerIsReported()
+        {
+            using var t = new Harness(loggedIn: true);
+            t.Run("tap packageIcon.png");
+            Point(t, "0", Abids, "9000011111");
+            Point(t, "1", Charminar, "9000022222");
+            t.StopServer();
+            var screen = t.Run("tap CONFIRM BOOKING");
+            Assert.Contains("ALERT \"Alert !\"", screen);
+            screen = t.Run("answer Ok");
+            Assert.StartsWith("== PackageDetailsPage", screen);
+            Assert.DoesNotContain("popup Loader", screen);
         }
 
         [Fact]
