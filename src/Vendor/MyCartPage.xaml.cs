@@ -196,12 +196,15 @@ namespace MiviFen.Vendor
         {
             Loader loader = new Loader();
             await Navigation.PushPopupAsync(loader);
-            // A fix older or slower than the 10 second timeout yields null, and reading
-            // location.Latitude would then throw.
+            // A fix older or slower than the 10 second timeout yields null, and the map then stays
+            // where it is.
             var request = new GeolocationRequest(GeolocationAccuracy.Medium, TimeSpan.FromSeconds(10));
             var cts = new System.Threading.CancellationTokenSource();
             var location = await Geolocation.GetLocationAsync(request, cts.Token);
-            googleMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Xamarin.Forms.GoogleMaps.Position(location.Latitude,location.Longitude), Xamarin.Forms.GoogleMaps.Distance.FromMiles(1)));
+            if (location != null)
+            {
+                googleMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Xamarin.Forms.GoogleMaps.Position(location.Latitude,location.Longitude), Xamarin.Forms.GoogleMaps.Distance.FromMiles(1)));
+            }
             await Navigation.RemovePopupPageAsync(loader);
         }
         private async void Entry_Focused(object sender, FocusEventArgs e)
@@ -323,10 +326,11 @@ namespace MiviFen.Vendor
                 else
                 {
                     // A failed result is first checked against connectivity. When offline, the
-                    // method returns without removing the loader popup.
+                    // method removes the loader popup and returns.
                     if (!service.InternetStatus())
                     {
                         await DisplayAlert("Alert !", "Please Check Internet Connectivity", "Ok");
+                        await Navigation.RemovePopupPageAsync(loader);
                         return;
                     }
                     await DisplayAlert("MiviFen!", orderResult.Message, "Ok");
@@ -472,6 +476,7 @@ namespace MiviFen.Vendor
                     if (!service.InternetStatus())
                     {
                         await DisplayAlert("Alert !", "Please Check Internet Connectivity", "Ok");
+                        await Navigation.RemovePopupPageAsync(loader);
                         return;
                     }
                     await DisplayAlert("MiviFen!", orderResult.Message, "Ok");

@@ -146,9 +146,14 @@ namespace MiviFen.Tests
             t.Run("tap Go to Cart");
             t.Run("tap Select Address");
             t.Run("map 17.3930,78.4740");
+            // The navigator with no location fix leaves the map where it is.
+            t.Run("gps none");
+            var screen = t.Run("tap navigator.png");
+            Assert.DoesNotContain("app error", screen);
+            Assert.DoesNotContain("popup Loader", screen);
             t.Run("tap back.png");
             t.Run("tap Select Address");
-            var screen = t.Run("map 12.9756,77.6050");
+            screen = t.Run("map 12.9756,77.6050");
             Assert.Contains("Currently Delivery Service available in Hyderabad Only", screen);
             screen = t.Run("answer Ok");
             Assert.Contains("lblMapAddress \"Koti, Sultan Bazar", screen);
