@@ -23,7 +23,7 @@ namespace MiviFen.User
             // loaded.
             GetAllMyOrders();
         }
-        async System.Threading.Tasks.Task<bool> GetAllMyOrders()
+        async System.Threading.Tasks.Task<bool> GetAllMyOrders(bool retry = true)
         {
             Loader loader = new Loader();
             await Navigation.PushPopupAsync(loader);
@@ -58,13 +58,16 @@ namespace MiviFen.User
                 {
                     await service.PushCrashReport(e);
                     await DisplayAlert("Alert !", e.Message, "Ok");
-                    // This retries by calling the whole load again, which pushes another loader
-                    // and can recurse for as long as the error keeps happening.
-                    await GetAllMyOrders();
+                    // This retries once by calling the whole load again, which pushes another
+                    // loader; the retry does not retry again.
+                    if (retry)
+                    {
+                        await GetAllMyOrders(false);
+                    }
                 }
             }
-            // The loader is only removed after the retry and the alerts return, so each nested
-            // call closes its own loader.
+            // The loader is only removed after the retry and the alerts return, so the retry
+            // closes its own loader.
             await Navigation.RemovePopupPageAsync(loader);
             return true;
         }

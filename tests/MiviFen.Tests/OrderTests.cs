@@ -46,6 +46,20 @@ namespace MiviFen.Tests
         }
 
         [Fact]
+        public void MyOrdersThatCannotLoadAreTriedOnceMoreThenLeftOpen()
+        {
+            using var t = new Harness(loggedIn: true);
+            t.Run("tap SettingB.png");
+            t.StopServer();
+            Assert.Contains("ALERT \"Alert !\"", t.Run("tap My Orders"));
+            Assert.Contains("ALERT \"Alert !\"", t.Run("answer Ok"));
+            var s = t.Run("answer Ok");
+            Assert.StartsWith("== MyOrdersPage", s);
+            Assert.DoesNotContain("ALERT", s);
+            Assert.DoesNotContain("popup Loader", s);
+        }
+
+        [Fact]
         public void RidesTabHoldsPackagesItemsTabHoldsItemOrdersAndUnconfirmedOrdersAreHidden()
         {
             using var t = new Harness(loggedIn: true);
