@@ -295,7 +295,8 @@ namespace MiviFen.User
 
         private void btnOnline_Clicked(object sender, EventArgs e)
         {
-            MessagingCenter.Send<RazorPayload>(new RazorPayload() { amount = 500, receipt = GenerateRefNo(), currency = "INR" }, "PayNow");
+            // The amount is the order's price after any coupon, in paise as Razorpay takes it.
+            MessagingCenter.Send<RazorPayload>(new RazorPayload() { amount = Convert.ToInt32(MinValue * 100), receipt = GenerateRefNo(), currency = "INR" }, "PayNow");
         }
 
         /// <summary>
