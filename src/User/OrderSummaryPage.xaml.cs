@@ -742,9 +742,9 @@ namespace MiviFen.User
 
         private async void BtnCustomerStatus_Clicked(object sender, EventArgs e)
         {
+            Loader loader = new Loader();
             try
             {
-                Loader loader = new Loader();
                 await Navigation.PushPopupAsync(loader);
 
                 Button btn = (Button)sender;
@@ -772,14 +772,15 @@ namespace MiviFen.User
                 {
                     await DisplayAlert("Alert !", response.Message, "Ok");
                 }
-                // Runs only when nothing throws. An exception leaves the loader popup on screen
-                // and shows no message.
+                // Runs only when nothing throws; the catch removes the loader otherwise.
                 await Navigation.RemovePopupPageAsync(loader);
 
             }
             catch (Exception ex)
             {
                 await service.PushCrashReport(ex);
+                await DisplayAlert("Alert !", ex.Message, "Ok");
+                await Navigation.RemovePopupPageAsync(loader);
             }
 
         }
