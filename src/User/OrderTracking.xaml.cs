@@ -156,7 +156,7 @@ namespace MiviFen.User
             }
             // Checks CartItems against the literal text "null" as well as a null reference. The
             // JSON payload can carry that string, which would deserialize to no list.
-            if (CustomerOrderDetails.CartItems != null && CustomerOrderDetails.CartItems != "null" && CustomerOrderDetails.DeliveryNotes != "null")
+            if (CustomerOrderDetails.CartItems != null && CustomerOrderDetails.CartItems != "null")
             {
                 Itemsstack.IsVisible = true;
                 List<Item> result = new List<Item>();
