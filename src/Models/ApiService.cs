@@ -128,9 +128,7 @@ namespace MiviFen.Models
             // name is not sent. Only the mobile number reaches the server.
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Agent/VerifyMobileNo?MobileNo=" + MobileNo);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<OTPMobileVerification> response = new ResponseObj<OTPMobileVerification>();
-            // The object built on the line above is discarded. The parsed body is what is
-            // returned, and it is null if the body is empty.
+            // The parsed body is what is returned, and it is null if the body is empty.
             return JsonConvert.DeserializeObject<ResponseObj<OTPMobileVerification>>(content);
         }
 
@@ -141,7 +139,6 @@ namespace MiviFen.Models
             var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
             HttpResponseMessage httpResponse = await _Client.PostAsync(url + "Agent/CreateCustomer", stringContent);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<Customer> response = new ResponseObj<Customer>();
             return JsonConvert.DeserializeObject<ResponseObj<Customer>>(content);
         }
 
@@ -149,7 +146,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Agent/AllMarketingInfo");
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<Marketing>> response = new ResponseObj<List<Marketing>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<Marketing>>>(content);
         }
 
@@ -162,7 +158,6 @@ namespace MiviFen.Models
             // bool.ToString. A null CouponCode adds nothing after "CouponCode=".
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/UpdateOrderByCouponAndWallet?CustomerOrderId=" + CustomerOrderId + "&CouponCode=" + CouponCode+ "&UseWallet=" + UseWallet);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<Coupon> response = new ResponseObj<Coupon>();
             return JsonConvert.DeserializeObject<ResponseObj<Coupon>>(content);
         }
 
@@ -173,7 +168,6 @@ namespace MiviFen.Models
             // cancel values.
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/ApplyAndCancelCoupon?CustomerOrderId=" + CustomerOrderId + "&CouponCode=" + CouponCode+ "&Action=" + Action);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<Coupon> response = new ResponseObj<Coupon>();
             return JsonConvert.DeserializeObject<ResponseObj<Coupon>>(content);
         }
 
@@ -184,7 +178,6 @@ namespace MiviFen.Models
             // into the query as "True" or "False".
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/IsWalletUse?CustomerOrderId=" + CustomerOrderId + "&Action=" + Action);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<Customer> response = new ResponseObj<Customer>();
             return JsonConvert.DeserializeObject<ResponseObj<Customer>>(content);
         }
 
@@ -198,7 +191,6 @@ namespace MiviFen.Models
             var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
             HttpResponseMessage httpResponse = await _Client.PostAsync(url + "CustomerOrder/CreateOrder", stringContent);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<CustomerOrderDetailsModel> response = new ResponseObj<CustomerOrderDetailsModel>();
             return JsonConvert.DeserializeObject<ResponseObj<CustomerOrderDetailsModel>>(content);
         }
 
@@ -208,7 +200,6 @@ namespace MiviFen.Models
             var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
             HttpResponseMessage httpResponse = await _Client.PostAsync(url + "CustomerOrder/CreateOrderForItem", stringContent);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<CustomerOrderDetailsModel> response = new ResponseObj<CustomerOrderDetailsModel>();
             return JsonConvert.DeserializeObject<ResponseObj<CustomerOrderDetailsModel>>(content);
         }
 
@@ -221,7 +212,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/CustomerUpdateStatus?CustomerOrderId=" + CustomerOrderId + "&OrderStatusId=" + status);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<CustomerOrder> response = new ResponseObj<CustomerOrder>();
             return JsonConvert.DeserializeObject<ResponseObj<CustomerOrder>>(content);
         }
 
@@ -231,7 +221,6 @@ namespace MiviFen.Models
             // empty. Only the status, PaymentAt and PaymentFrom vary from the caller.
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/CustomerUpdateItemStatus?CustomerOrderId=" + CustomerOrderId + "&OrderStatusId=" + status + "&PaymentAt=" + PaymentAt+ "&PaymentFrom=" + PaymentFrom+ "&isPaid=false&OnlinePaytmPaymentResponse=");
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<CustomerOrder> response = new ResponseObj<CustomerOrder>();
             return JsonConvert.DeserializeObject<ResponseObj<CustomerOrder>>(content);
         }
 
@@ -241,7 +230,6 @@ namespace MiviFen.Models
             // the payment response is sent empty.
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/CustomerUpdateStatus?CustomerOrderId=" + CustomerOrderId + "&OrderStatusId=" + status+ "&PaymentAt=" + PaymentAt +"&PaymentFrom=" + PaymentFrom+ "&isPaid=false&OnlinePaytmPaymentResponse=");
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<CustomerOrder> response = new ResponseObj<CustomerOrder>();
             return JsonConvert.DeserializeObject<ResponseObj<CustomerOrder>>(content);
         }
 
@@ -249,7 +237,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/CancelOrder?CustomerOrderId=" + CustomerOrderId);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<CustomerOrder> response = new ResponseObj<CustomerOrder>();
             return JsonConvert.DeserializeObject<ResponseObj<CustomerOrder>>(content);
         }
 
@@ -257,7 +244,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/GetCustomerOrderListByCustomerId?CustomerId=" + CustomerId);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<CustomerOrderDetailsModel>> response = new ResponseObj<List<CustomerOrderDetailsModel>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<CustomerOrderDetailsModel>>>(content);
         }
 
@@ -265,28 +251,25 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Lookup/GetAllCategory");
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<Category>> response = new ResponseObj<List<Category>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<Category>>>(content);
         }
 
         public async Task<ResponseObj<OrderDetailsModel>> GetCustomerOrderByCustomerOrderId(int orderId)
         {
-            var uri = url + "" + "CustomerOrder/GetCustomerOrderByCustomerOrderId?CustomerOrderId=" + orderId;
+            var uri = url + "CustomerOrder/GetCustomerOrderByCustomerOrderId?CustomerOrderId=" + orderId;
             // GetStringAsync throws on a non-success status, unlike the other calls here that read
             // the body of any response. A failed lookup surfaces as an exception, not as a parsed
             // error object.
             var content = await _Client.GetStringAsync(uri);
-            ResponseObj<OrderDetailsModel> jsonResult = new ResponseObj<OrderDetailsModel>();
             return JsonConvert.DeserializeObject<ResponseObj<OrderDetailsModel>>(content);
         }
 
 
         public async Task<ResponseObj<VersionApp>> GetAppVersion(string platform)
         {
-            var uri = url + "" + "Login/GetAppVersion?Platform=" + platform;
+            var uri = url + "Login/GetAppVersion?Platform=" + platform;
             HttpResponseMessage httpResponse = await _Client.GetAsync(uri);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<VersionApp> response = new ResponseObj<VersionApp>();
             return JsonConvert.DeserializeObject<ResponseObj<VersionApp>>(content);
         }
 
@@ -296,7 +279,6 @@ namespace MiviFen.Models
             var uri = url + "CustomerOrder/GetCustomerAddressByCustomerId?CustomerId=" + CustomerId;
             HttpResponseMessage httpResponse = await _Client.GetAsync(uri);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<CustomerAddressModel> response = new ResponseObj<CustomerAddressModel>();
             return JsonConvert.DeserializeObject<ResponseObj<CustomerAddressModel>>(content);
         }
 
@@ -309,7 +291,6 @@ namespace MiviFen.Models
             // string as given.
             HttpResponseMessage httpResponse = await _Client.PostAsync(url + "PYTM/PayTMService"+"  ", stringContent);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<string> response = new ResponseObj<string>();
             return JsonConvert.DeserializeObject<ResponseObj<string>>(content);
         }
 
@@ -318,7 +299,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/GetCouponLogsByCustomerId?CustomerId=" + CustomerId);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<CouponLogs>> response = new ResponseObj<List<CouponLogs>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<CouponLogs>>>(content);
         }
 
@@ -326,7 +306,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/GetCustomerWalletLogs?CustomerId=" + CustomerId);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<CustomerWalletLogModel> response = new ResponseObj<CustomerWalletLogModel>();
             return JsonConvert.DeserializeObject<ResponseObj<CustomerWalletLogModel>>(content);
         }
 
@@ -334,7 +313,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "CustomerOrder/CustomerDetails?CustomerId=" + CustomerId);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<Customer> response = new ResponseObj<Customer>();
             return JsonConvert.DeserializeObject<ResponseObj<Customer>>(content);
         }
 
@@ -347,7 +325,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetPriceFromVendor?PLat=" + PLat + "&PLong=" + PLong + "&DLat=" + DLat + "&DLong=" + DLong);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<OrderPriceModel> response = new ResponseObj<OrderPriceModel>();
             return JsonConvert.DeserializeObject<ResponseObj<OrderPriceModel>>(content);
         }
 
@@ -359,7 +336,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetPriceFromVendor?VendorId=" + VendorId + "&DLat=" + DLat + "&DLong=" + DLong);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<OrderPriceModel> response = new ResponseObj<OrderPriceModel>();
             return JsonConvert.DeserializeObject<ResponseObj<OrderPriceModel>>(content);
         }
 
@@ -375,7 +351,6 @@ namespace MiviFen.Models
             var stringContent = new StringContent(json, Encoding.UTF8, "application/json");
             HttpResponseMessage httpResponse = await _Client.PostAsync(url + "CustomerOrder/OrderMultipleDeliveryAdress", stringContent);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<CustomerOrderDetailsModel> response = new ResponseObj<CustomerOrderDetailsModel>();
             return JsonConvert.DeserializeObject<ResponseObj<CustomerOrderDetailsModel>>(content);
         }
 
@@ -383,7 +358,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetBuisnessTypes");
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<Lookup_BuisnessTypes>> response = new ResponseObj<List<Lookup_BuisnessTypes>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<Lookup_BuisnessTypes>>>(content);
         }
 
@@ -391,7 +365,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetAllBuisnessTypesByVendorRegistration");
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<Lookup_BuisnessTypes>> response = new ResponseObj<List<Lookup_BuisnessTypes>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<Lookup_BuisnessTypes>>>(content);
         }
 
@@ -399,7 +372,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetVendorsByBusinessTypeId?BusinessTypeId=" + BusinessTypeId);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<VendorRegistration>> response = new ResponseObj<List<VendorRegistration>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<VendorRegistration>>>(content);
         }
 
@@ -407,7 +379,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetAllVendors?CustomerLat=" + CustomerLat + "&CustomerLong=" + CustomerLong);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<VendorRegistration>> response = new ResponseObj<List<VendorRegistration>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<VendorRegistration>>>(content);
         }
 
@@ -415,7 +386,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetAllActiveVendor");
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<VendorRegistration>> response = new ResponseObj<List<VendorRegistration>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<VendorRegistration>>>(content);
         }
 
@@ -423,7 +393,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetVendorByVendorRegistrationId?VendorRegistrationId=" + VendorRegistrationId);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<VendorDetailsModel> response = new ResponseObj<VendorDetailsModel>();
             return JsonConvert.DeserializeObject<ResponseObj<VendorDetailsModel>>(content);
         }
 
@@ -431,7 +400,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetItemCategoryBy?VendorRegistrationId=" + VendorRegistrationId);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<ItemCategory>> response = new ResponseObj<List<ItemCategory>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<ItemCategory>>>(content);
         }
 
@@ -439,7 +407,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetAllItemCategoryList");
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<ItemCategoryModel>> response = new ResponseObj<List<ItemCategoryModel>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<ItemCategoryModel>>>(content);
         }
 
@@ -448,7 +415,6 @@ namespace MiviFen.Models
         {
             HttpResponseMessage httpResponse = await _Client.GetAsync(url + "Vendor/GetNearestVendorList?Lat=" + Lat + "&Long=" + Long);
             var content = await httpResponse.Content.ReadAsStringAsync();
-            ResponseObj<List<NearestVendorModel>> response = new ResponseObj<List<NearestVendorModel>>();
             return JsonConvert.DeserializeObject<ResponseObj<List<NearestVendorModel>>>(content);
         }
 
@@ -460,7 +426,7 @@ namespace MiviFen.Models
         {
             CrashReport crashReport = new CrashReport
             {
-                OS = DeviceInfo.Platform.ToString().Substring(0, DeviceInfo.Platform.ToString().Length), // OS Name  == Android or iOS  Etc.
+                OS = DeviceInfo.Platform.ToString(), // OS Name  == Android or iOS  Etc.
                 DeviceLanguage = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName, // language code
                 DeviceName = DeviceInfo.Name, //Get device name
                 DeviceModel = DeviceInfo.Model, // Get model of device
