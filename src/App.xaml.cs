@@ -103,18 +103,17 @@ namespace MiviFen
 
                 await MainPage.Navigation.PushPopupAsync(loader);
 
-                string platform = Xamarin.Essentials.DeviceInfo.Platform.ToString().Substring(0, Xamarin.Essentials.DeviceInfo.Platform.ToString().Length);
+                string platform = Xamarin.Essentials.DeviceInfo.Platform.ToString();
                 string oldVersion = Xamarin.Essentials.AppInfo.VersionString;
 
-                ResponseObj<VersionApp> response = new ResponseObj<VersionApp>();
-                response = await service.GetAppVersion(platform);
+                ResponseObj<VersionApp> response = await service.GetAppVersion(platform);
                 if (response.isSuccess)
                 {
                     // This is a plain string inequality. Any mismatch, including a server version
                     // lower than the installed one, shows the prompt.
                     if (oldVersion != response.Data.LatestVersion)
                     {
-                        bool answer = await MainPage.DisplayAlert("Alert!", "Please Update new Version" + " " + response.Data.LatestVersion, "Yes", "No");
+                        bool answer = await MainPage.DisplayAlert("Alert!", "Please Update new Version " + response.Data.LatestVersion, "Yes", "No");
                         if (answer == true)
                         {
                             Device.OpenUri(new Uri(response.Data.URL));

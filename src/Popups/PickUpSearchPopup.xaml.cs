@@ -17,7 +17,7 @@ namespace MiviFen.Popups
         // https://developers.google.com/places/web-service/get-api-key
         string GooglePlacesApiKey = "YOUR_GOOGLE_PLACES_API_KEY";
 
-        private List<string> ss = new List<string> { "Address 1 ", "Address 2", "Address 3 ", "Address 4", "Address 5 " };
+        private List<string> sampleAddresses = new List<string> { "Address 1 ", "Address 2", "Address 3 ", "Address 4", "Address 5 " };
         CustomerAddressModel addressModel = new CustomerAddressModel();
         public PickUpSearchPopup(CustomerAddressModel _addressModel)
         {
@@ -36,10 +36,7 @@ namespace MiviFen.Popups
             results_list.ItemSelected += Results_List_ItemSelected;
 
             addressModel = _addressModel;
-            List<CustomerAddress> favorits = new List<CustomerAddress>();
-            List<CustomerAddress> recents = new List<CustomerAddress>();
-            favorits = addressModel.Favourites;
-            recents = addressModel.Recent;
+            List<CustomerAddress> recents = addressModel.Recent;
 
             // load recents address
             if (recents.Count > 0)
@@ -85,8 +82,6 @@ namespace MiviFen.Popups
 
         private void Search_Bar_PlacesRetrieved(object sender, AutoCompleteResult result)
         {
-            List<AutoCompletePrediction> ss = result.AutoCompletePlaces;
-
             results_list.ItemsSource = result.AutoCompletePlaces;
             spinner.IsRunning = false;
             spinner.IsVisible = false;

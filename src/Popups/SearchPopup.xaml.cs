@@ -25,7 +25,7 @@ namespace MiviFen.Popups
         /// <summary>
         /// Not read anywhere in this class; recent rows come from addressModel.Recent.
         /// </summary>
-        List<string> ss = new List<string>() { "Address 1 ", "Address 2", "Address 3 ", "Address 4", "Address 5 " };
+        List<string> sampleAddresses = new List<string>() { "Address 1 ", "Address 2", "Address 3 ", "Address 4", "Address 5 " };
         CustomerAddressModel addressModel = new CustomerAddressModel();
 
         private readonly ApiService service = new ApiService();
@@ -43,7 +43,7 @@ namespace MiviFen.Popups
             search_bar.ApiKey = GooglePlacesApiKey;
             search_bar.Type = PlaceType.All;
             // Restricts autocomplete suggestions to addresses in India.
-            search_bar.Components = new Components($"country:in");
+            search_bar.Components = new Components("country:in");
             search_bar.PlacesRetrieved += Search_Bar_PlacesRetrieved;
             search_bar.TextChanged += Search_Bar_TextChanged;
             // Suggestions are requested only once at least two characters are typed.
@@ -53,8 +53,7 @@ namespace MiviFen.Popups
             results_list.ItemSelected += Results_List_ItemSelected;
             addressModel = _addressModel;
 
-            List<CustomerAddress> listrec = new List<CustomerAddress>();
-            listrec = addressModel.Recent;
+            List<CustomerAddress> listrec = addressModel.Recent;
             // With no recent addresses, the Recent Places header still shows, over an empty list.
             if (listrec.Count > 0)
             {
@@ -85,8 +84,8 @@ namespace MiviFen.Popups
                         }
                     };
                     frame.Content = stacklayout;
-                    var tapGestureRecognizer_resend = new TapGestureRecognizer();
-                    tapGestureRecognizer_resend.Tapped += async (s, e) =>
+                    var tapGestureRecognizer = new TapGestureRecognizer();
+                    tapGestureRecognizer.Tapped += async (s, e) =>
                     {
 
                         Loader loader = new Loader();
@@ -102,7 +101,7 @@ namespace MiviFen.Popups
 
 
                     };
-                    frame.GestureRecognizers.Add(tapGestureRecognizer_resend);
+                    frame.GestureRecognizers.Add(tapGestureRecognizer);
 
                     RecentPlaceList.Children.Add(frame);
                 }

@@ -60,7 +60,6 @@ namespace MiviFen.Popups
                 {
                     try
                     {
-                        int BusinessTypeId = Convert.ToInt32(((Frame)s).StyleId);
                         // All popups close before the category is sent, so listeners act with the
                         // popup already gone.
                         await Navigation.PopAllPopupAsync();

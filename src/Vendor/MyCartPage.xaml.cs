@@ -123,10 +123,8 @@ namespace MiviFen.Vendor
                 {
                     var responseContent = await response.Content.ReadAsStringAsync();
 
-                    LocationModel.RootObject ro = new LocationModel.RootObject();
-                    ro = JsonConvert.DeserializeObject<LocationModel.RootObject>(responseContent);
-                    LocationModel.Result result = new LocationModel.Result();
-                    result = ro.results?.FirstOrDefault();
+                    LocationModel.RootObject ro = JsonConvert.DeserializeObject<LocationModel.RootObject>(responseContent);
+                    LocationModel.Result result = ro.results?.FirstOrDefault();
 
                     // Any address whose formatted text lacks "Hyderabad" is refused. Lat, Long and
                     // Address then keep their last accepted values. If results is empty, result is
@@ -258,7 +256,7 @@ namespace MiviFen.Vendor
                     // order overwrites them with the map coordinates.
                     delivery.Lat = result.Data.PLat;
                     delivery.Long = result.Data.PLong;
-                    deliveryprice = Convert.ToDouble(result.Data.Price);
+                    deliveryprice = result.Data.Price;
                     grandtotalprice = totalprice + deliveryprice;
                     bindData();
                     stkPayBtn.IsVisible = true;
@@ -313,8 +311,7 @@ namespace MiviFen.Vendor
                 customerOrderModel.DeliveryPoint = delivery;
                 customerOrderModel.CustomerOrder = customerOrder;
                 customerOrderModel.Items = cartItemList;
-                ResponseObj<CustomerOrderDetailsModel> orderResult = new ResponseObj<CustomerOrderDetailsModel>();
-                orderResult = await service.CreateOrderForItem(customerOrderModel);
+                ResponseObj<CustomerOrderDetailsModel> orderResult = await service.CreateOrderForItem(customerOrderModel);
                 if (orderResult.isSuccess)
                 {
                     customerOrderDetail = orderResult.Data;
@@ -463,8 +460,7 @@ namespace MiviFen.Vendor
                     customerOrderModel.DeliveryPoint = delivery;
                     customerOrderModel.CustomerOrder = customerOrder;
                     customerOrderModel.Items = cartItemList;
-                ResponseObj<CustomerOrderDetailsModel> orderResult = new ResponseObj<CustomerOrderDetailsModel>();
-                orderResult = await service.CreateOrderForItem(customerOrderModel);
+                ResponseObj<CustomerOrderDetailsModel> orderResult = await service.CreateOrderForItem(customerOrderModel);
                 if (orderResult.isSuccess)
                 {
                     customerOrderDetail = orderResult.Data;

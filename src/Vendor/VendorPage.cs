@@ -180,8 +180,8 @@ namespace MiviFen.Vendor
 
         private async void itemsListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            Item pList = (Item)e.SelectedItem;
-            await Navigation.PushAsync(new ItemDetails(pList));
+            Item selectedItem = (Item)e.SelectedItem;
+            await Navigation.PushAsync(new ItemDetails(selectedItem));
         }
 
         private async void TapGestureRecognizer_Tapped_1(object sender, EventArgs e)
