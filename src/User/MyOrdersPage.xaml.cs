@@ -29,11 +29,9 @@ namespace MiviFen.User
             await Navigation.PushPopupAsync(loader);
             try
             {
-                var consumerId = Application.Current.Properties["UserData"].ToString();
-                Customer cData = new Customer();
-                cData = JsonConvert.DeserializeObject<Customer>(consumerId);
-                var response = new ResponseObj<List<CustomerOrderDetailsModel>>();
-                response = await service.GetCustomerOrderListByCustomerId(cData.CustomerId);
+                var userData = Application.Current.Properties["UserData"].ToString();
+                Customer cData = JsonConvert.DeserializeObject<Customer>(userData);
+                var response = await service.GetCustomerOrderListByCustomerId(cData.CustomerId);
                 if (response.isSuccess)
                 {
                     // Orders with OrderStatusId 2 or below are dropped here, so neither tab ever
@@ -79,11 +77,10 @@ namespace MiviFen.User
             btnItems.BackgroundColor = Color.White;
             itemsListView.IsVisible = true;
             itemsListView1.IsVisible = false;
-            List<CustomerOrderDetailsModel> rides = new List<CustomerOrderDetailsModel>();
             // A ride is an order with no cart. The server may send the literal text "null" instead
             // of a real null, so both forms count as empty. ShowItems must use the exact opposite
             // test, or an order could appear in both tabs or in neither.
-            rides = orderList.Where(x => x.CartItems == null || x.CartItems == "null").ToList();
+            List<CustomerOrderDetailsModel> rides = orderList.Where(x => x.CartItems == null || x.CartItems == "null").ToList();
             BindableLayout.SetItemsSource(itemsListView, rides);
         }
         void ShowItems()
@@ -94,18 +91,16 @@ namespace MiviFen.User
             btnRides.BackgroundColor = Color.White;
             itemsListView.IsVisible = false;
             itemsListView1.IsVisible = true;
-            List<CustomerOrderDetailsModel> rides = new List<CustomerOrderDetailsModel>();
-            rides = orderList.Where(x => x.CartItems != null && x.CartItems != "null").ToList();
-            foreach(CustomerOrderDetailsModel o in rides)
+            List<CustomerOrderDetailsModel> itemOrders = orderList.Where(x => x.CartItems != null && x.CartItems != "null").ToList();
+            foreach(CustomerOrderDetailsModel o in itemOrders)
             {
-                List<Item> iList = new List<Item>();
                 // The cart arrives as a JSON string and is parsed on every switch to the Items
                 // tab, overwriting Items each time. The Items collection in the template binds to
                 // the result.
-                iList = JsonConvert.DeserializeObject<List<Item>>(o.CartItems);
+                List<Item> iList = JsonConvert.DeserializeObject<List<Item>>(o.CartItems);
                 o.Items = iList;
             }
-            BindableLayout.SetItemsSource(itemsListView1, rides);
+            BindableLayout.SetItemsSource(itemsListView1, itemOrders);
         }
 
 

@@ -35,16 +35,13 @@ namespace MiviFen.User {
 				// Reads the signed-in customer saved under "UserData"; a missing key throws and is
 				// handled by the catch below.
 				var _UserData = Application.Current.Properties["UserData"].ToString();
-				Customer user = new Customer();
-				user = JsonConvert.DeserializeObject<Customer>(_UserData);
+				Customer user = JsonConvert.DeserializeObject<Customer>(_UserData);
 				
-				var res = new ResponseObj<List<CouponLogs>>();
-				res = await service.GetCouponLogsByCustomerId(user.CustomerId);
+				var res = await service.GetCouponLogsByCustomerId(user.CustomerId);
 				if (res.isSuccess) 
 				{
-					var _data = res.Data;
 					// Cards are built from this list, replacing any earlier result.
-					Notificationlist = _data ;
+					Notificationlist = res.Data;
 
 					LoadContent();
 				}
@@ -76,12 +73,12 @@ namespace MiviFen.User {
 			// Cards are appended without clearing MainStack, so each extra call adds a second set.
 			foreach (var item in Notificationlist)
 			{
-				MainStack.Children.Add(GetMyOrderFrame(item));
+				MainStack.Children.Add(GetNotificationFrame(item));
 			}
 			
 		}
 
-		private View GetMyOrderFrame (CouponLogs notification) {
+		private View GetNotificationFrame (CouponLogs notification) {
 			Label lbltitle = new Label {
 				Text = notification.Title,
 				FontAttributes = FontAttributes.Bold,
@@ -108,7 +105,7 @@ namespace MiviFen.User {
 
 			};
 
-			Frame stkmyoedr = new Frame {
+			Frame notificationFrame = new Frame {
 				Padding = 10,
 				CornerRadius = 10,
 				Content = stkcontiner,
@@ -117,7 +114,7 @@ namespace MiviFen.User {
 				}
 			};
 
-			return stkmyoedr;
+			return notificationFrame;
 		}
 
 		void stkMyOrder_Tapped (System.Object sender, System.EventArgs e) {

@@ -28,13 +28,12 @@ namespace MiviFen.User {
 			var loader = new Popups.Loader();
 			await Navigation.PushPopupAsync(loader);
 			try {
-				var orderList = new ResponseObj<List<Marketing>>();
-				orderList =  await service.AllMarketingInfo();
-				if (orderList.isSuccess) {
+				var response = await service.AllMarketingInfo();
+				if (response.isSuccess) {
 					// An empty list sets no item source and shows a notice instead.
-					if(orderList.Data.Count>0)
+					if(response.Data.Count>0)
 					{
-						BindableLayout.SetItemsSource(OfferlistStack, orderList.Data);
+						BindableLayout.SetItemsSource(OfferlistStack, response.Data);
 					}
 					else
 					{
@@ -42,7 +41,7 @@ namespace MiviFen.User {
 					}
                 }
 				else {
-					await DisplayAlert("Alert !", orderList.Message, "Ok");
+					await DisplayAlert("Alert !", response.Message, "Ok");
 				}
 			}
 			catch (Exception ex) {

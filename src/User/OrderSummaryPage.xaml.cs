@@ -68,13 +68,10 @@ namespace MiviFen.User
             await Navigation.PushPopupAsync(loader);
             try
             {
-                ResponseObj<List<Category>> response = new ResponseObj<List<Category>>();
-
-                response = await service.GetAllCategory();
+                ResponseObj<List<Category>> response = await service.GetAllCategory();
 
                 if (response.isSuccess)
                 {
-                    categorylist = new List<Category>();
                     // The form is built only after a successful load, so categorylist is set
                     // before the category popup can be opened from it.
                     categorylist = response.Data;
@@ -113,7 +110,7 @@ namespace MiviFen.User
             MainStack.Children.Clear();
             footerStk.Children.Clear();
 
-            StackLayout root = new StackLayout()
+            StackLayout pickupStack = new StackLayout()
             {
                 Children =
                 {
@@ -394,9 +391,9 @@ namespace MiviFen.User
                             {
                                 Command = new Command( async ()=>  {
 
-                                    var cancel = await DisplayActionSheet( null,"Cancel",null,"Gallery","Camera" );
+                                    var choice = await DisplayActionSheet( null,"Cancel",null,"Gallery","Camera" );
 
-                                    if (cancel == "Camera")
+                                    if (choice == "Camera")
                                     {
                                         await CrossMedia.Current.Initialize();
 
@@ -434,7 +431,7 @@ namespace MiviFen.User
                                         }
 
                                     }
-                                    if (cancel == "Gallery")
+                                    if (choice == "Gallery")
                                     {
                                         await CrossMedia.Current.Initialize();
 
@@ -510,7 +507,7 @@ namespace MiviFen.User
                 Spacing = 15,
                 Children =
                 {
-                  root,
+                  pickupStack,
                   deliveryStack,
                   pkcategorystack,
                   noteStack,
@@ -616,13 +613,10 @@ namespace MiviFen.User
                 customerOrderModel.DeliveryPoint = delivery;
                 customerOrderModel.CustomerOrder = customerOrder;
 
-                ResponseObj<CustomerOrderDetailsModel> response = new ResponseObj<CustomerOrderDetailsModel>();
-
-                response = await service.CreateOrder(customerOrderModel);
+                ResponseObj<CustomerOrderDetailsModel> response = await service.CreateOrder(customerOrderModel);
 
                 if (response.isSuccess)
                 {
-                    _customerOrder = new CustomerOrderDetailsModel();
                     _customerOrder = response.Data;
 
                     // On success the created order details are kept in _customerOrder, which
@@ -751,9 +745,7 @@ namespace MiviFen.User
                 // The status comes from StyleId, so changing those strings changes what the server
                 // receives.
                 int status = Convert.ToInt32(btn.StyleId);
-                ResponseObj<CustomerOrder> response = new ResponseObj<CustomerOrder>();
-
-                response = await service.CustomerUpdateStatus(_customerOrder.CustomerOrderId, status);
+                ResponseObj<CustomerOrder> response = await service.CustomerUpdateStatus(_customerOrder.CustomerOrderId, status);
 
                 if (response.isSuccess)
                 {

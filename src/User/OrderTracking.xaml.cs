@@ -40,16 +40,11 @@ namespace MiviFen.User
             await Navigation.PushPopupAsync(loader);
             try
             {
-                ResponseObj<OrderDetailsModel> res = new ResponseObj<OrderDetailsModel>();
-
-                res = await service.GetCustomerOrderByCustomerOrderId(orderId);
+                ResponseObj<OrderDetailsModel> res = await service.GetCustomerOrderByCustomerOrderId(orderId);
                 if (res.isSuccess)
                 {
-                    OrderDetailsModel orderDetails = new OrderDetailsModel();
-                    orderDetails = res.Data;
-                    CustomerOrderDetails = new CustomerOrderDetailsModel();
+                    OrderDetailsModel orderDetails = res.Data;
                     CustomerOrderDetails = orderDetails.CustomerOrderDetails;
-                    _deliveryHero = new DeliveryHeroRegistration();
                     _deliveryHero = orderDetails.Hero;
                     LoadContent();
                 }
@@ -159,8 +154,7 @@ namespace MiviFen.User
             if (CustomerOrderDetails.CartItems != null && CustomerOrderDetails.CartItems != "null")
             {
                 Itemsstack.IsVisible = true;
-                List<Item> result = new List<Item>();
-                result = JsonConvert.DeserializeObject<List<Item>>(CustomerOrderDetails.CartItems);
+                List<Item> result = JsonConvert.DeserializeObject<List<Item>>(CustomerOrderDetails.CartItems);
                 BindableLayout.SetItemsSource(ItemsList, result);
             }
             else

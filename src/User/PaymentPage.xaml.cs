@@ -60,8 +60,8 @@ namespace MiviFen.User
                 string code = txtCoupon.Text;
                 if (code != null && code != "")
                 {
-                    ResponseObj<Coupon> ApplyCoupon = await service.ApplyAndCancelCoupon(customerOrder.CustomerOrderId, code, Action);
-                    if (ApplyCoupon.isSuccess)
+                    ResponseObj<Coupon> couponResponse = await service.ApplyAndCancelCoupon(customerOrder.CustomerOrderId, code, Action);
+                    if (couponResponse.isSuccess)
                     {
                         if (Action=="Apply")
                         {
@@ -70,9 +70,9 @@ namespace MiviFen.User
                             txtCoupon.IsEnabled = false;
                             // The discount is taken off both ends of the range. For a range of 150
                             // to 200 with a 30 discount, the label becomes Rs 120 - 170.
-                            MinValue -= ApplyCoupon.Data.Discount;
-                            MaxValue -= ApplyCoupon.Data.Discount;
-                            CouponStatus.Text = "Rs " + ApplyCoupon.Data.Discount.ToString() + " Coupon Applied Successfully!";
+                            MinValue -= couponResponse.Data.Discount;
+                            MaxValue -= couponResponse.Data.Discount;
+                            CouponStatus.Text = "Rs " + couponResponse.Data.Discount.ToString() + " Coupon Applied Successfully!";
                             CouponStatus.TextColor = Color.Green;
                             SetValues();
                             // While a coupon is applied, wallet use and online payment are hidden,
@@ -101,7 +101,7 @@ namespace MiviFen.User
                     }
                     else
                     {
-                        CouponStatus.Text = ApplyCoupon.Message;
+                        CouponStatus.Text = couponResponse.Message;
                         CouponStatus.TextColor = Color.Red;
                     }
 
@@ -157,8 +157,7 @@ namespace MiviFen.User
                     // The status is fixed at 3 here, so the checks on status and on "Direct" below
                     // always take the pay-at-counter branch.
                     int status = 3; //pay at counter
-                    ResponseObj<CustomerOrder> response = new ResponseObj<CustomerOrder>();
-                    response = await service.CustomerUpdateStatus(customerOrder.CustomerOrderId, status, PaymentAt, MOP);
+                    ResponseObj<CustomerOrder> response = await service.CustomerUpdateStatus(customerOrder.CustomerOrderId, status, PaymentAt, MOP);
                     if (response.isSuccess)
                     {
                         if (status == 3)
@@ -311,11 +310,11 @@ namespace MiviFen.User
             string s = "";
             for (int i = 0; i < length; i++)
             {
-                var color = random.Next(0, 26);
-                s += chars.ElementAt(color);
+                var index = random.Next(0, 26);
+                s += chars.ElementAt(index);
             }
-            int text = random.Next(100000, 999999);
-            return string.Format("{0}{1}", s, text);
+            int number = random.Next(100000, 999999);
+            return string.Format("{0}{1}", s, number);
         }
     }
 }

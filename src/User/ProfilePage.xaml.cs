@@ -10,7 +10,7 @@ namespace MiviFen.User
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ProfilePage : ContentPage
     {
-        Customer customer = new Customer();
+        Customer customer;
         /// <summary>
         /// Casts assume the app's MainPage is a NavigationPage.
         /// </summary>

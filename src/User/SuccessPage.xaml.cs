@@ -23,15 +23,14 @@ namespace MiviFen.User
             CustOrdID = _CusOrdID;
             // Fire-and-forget async call: the constructor returns before the lookup finishes, so
             // the page first shows with an empty image and labels.
-            CallMethod();
+            LoadPaymentResult();
             
         }
 
-        async void CallMethod()
+        async void LoadPaymentResult()
         
         {
-            ResponseObj<OrderDetailsModel> responseObj = new ResponseObj<OrderDetailsModel>();
-            responseObj = await service.GetCustomerOrderByCustomerOrderId(CustOrdID);
+            ResponseObj<OrderDetailsModel> responseObj = await service.GetCustomerOrderByCustomerOrderId(CustOrdID);
             // If the lookup fails, nothing is set and the page stays blank.
             if(responseObj.isSuccess == true)
             {

@@ -31,8 +31,7 @@ namespace MiviFen.User
             {
                 // Throws if "UserData" was never stored, and the catch shows that message.
                 string userStr = Application.Current.Properties["UserData"].ToString();
-                Customer data = new Customer();
-                data = JsonConvert.DeserializeObject<Customer>(userStr);
+                Customer data = JsonConvert.DeserializeObject<Customer>(userStr);
          
                 ResponseObj<CustomerWalletLogModel> response = await service.GetCustomerWalletLogs(data.CustomerId);
                 if (response.isSuccess)
