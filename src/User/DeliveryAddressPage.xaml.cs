@@ -21,7 +21,7 @@ namespace MiviFen.User
         CustomerAddress pickup = new CustomerAddress();
         CustomerAddress deliveryAddress = new CustomerAddress();
         CustomerAddressModel addressModel = new CustomerAddressModel();
-        bool isFirstTimeVisit;
+        bool firstCameraIdlePassed;
         public DeliveryAddressPage(CustomerAddress _pickup)
         {
             InitializeComponent();
@@ -52,10 +52,8 @@ namespace MiviFen.User
                 // Throws if "UserData" is not in the application properties; the catch then
                 // reports it as a crash or a connectivity problem.
                 string customerdata = Application.Current.Properties["UserData"].ToString();
-                Customer customer = new Customer();
-                customer = JsonConvert.DeserializeObject<Customer>(customerdata);
-                ResponseObj<CustomerAddressModel> response = new ResponseObj<CustomerAddressModel>();
-                response = await service.GetCustomerAddressByCustomerId(customer.CustomerId);
+                Customer customer = JsonConvert.DeserializeObject<Customer>(customerdata);
+                ResponseObj<CustomerAddressModel> response = await service.GetCustomerAddressByCustomerId(customer.CustomerId);
                 if (response.isSuccess)
                 {
                     addressModel = response.Data;
@@ -130,19 +128,17 @@ namespace MiviFen.User
         /// </summary>
         private async void Map_CameraIdled(object sender, CameraIdledEventArgs e)
         {
-            if (isFirstTimeVisit)
+            if (firstCameraIdlePassed)
             {
                 try
                 {
                     HttpClient httpClient = new HttpClient();
-                    string url = service.mapsUrl + "maps/api/geocode/json?latlng=" + e.Position.Target.Latitude.ToString(CultureInfo.InvariantCulture) + "," + e.Position.Target.Longitude.ToString(CultureInfo.InvariantCulture) + "&key=" + service.apikey + "";
+                    string url = service.mapsUrl + "maps/api/geocode/json?latlng=" + e.Position.Target.Latitude.ToString(CultureInfo.InvariantCulture) + "," + e.Position.Target.Longitude.ToString(CultureInfo.InvariantCulture) + "&key=" + service.apikey;
                     var getLocationsResponse = await httpClient.GetAsync(url);
                     if (getLocationsResponse.IsSuccessStatusCode)
                     {
                         var result = await getLocationsResponse.Content.ReadAsStringAsync();
-                        LocationModel.RootObject placeobj = new LocationModel.RootObject();
-
-                        placeobj = JsonConvert.DeserializeObject<LocationModel.RootObject>(result);
+                        LocationModel.RootObject placeobj = JsonConvert.DeserializeObject<LocationModel.RootObject>(result);
                         LocationModel.Result finalAddr = placeobj.results?.FirstOrDefault();
                         // Only addresses whose formatted text contains "Hyderabad" are accepted.
                         // On a miss the alert is shown and deliveryAddress keeps its previous
@@ -179,7 +175,7 @@ namespace MiviFen.User
             }
             else
             {
-                isFirstTimeVisit = true;
+                firstCameraIdlePassed = true;
             }
         }
 

@@ -255,11 +255,9 @@ namespace MiviFen.User
                     if (geoResponse.IsSuccessStatusCode)
                     {
                         var geoData = await geoResponse.Content.ReadAsStringAsync();
-                        LocationModel.RootObject data = new LocationModel.RootObject();
-                        LocationModel.Result obj = new LocationModel.Result();
                         // Takes only the first geocode result. If the results are empty, obj is
                         // null and obj.place_id throws into the catch below.
-                        obj = JsonConvert.DeserializeObject<LocationModel.RootObject>(geoData).results?.FirstOrDefault();
+                        LocationModel.Result obj = JsonConvert.DeserializeObject<LocationModel.RootObject>(geoData).results?.FirstOrDefault();
 
                         Place place = await Places.GetPlace(obj.place_id, service.apikey);
                         CustomerAddress ca = new CustomerAddress()
@@ -351,12 +349,9 @@ namespace MiviFen.User
         {
             try
             {
-                // Substring(0, Length) yields the whole string, so platForm is just the platform
-                // name.
-                string platForm = DeviceInfo.Platform.ToString().Substring(0, DeviceInfo.Platform.ToString().Length);
+                string platForm = DeviceInfo.Platform.ToString();
                 var oldVersion = AppInfo.VersionString;
-                var response = new ResponseObj<VersionApp>();
-                response = await service.GetAppVersion(platForm);
+                var response = await service.GetAppVersion(platForm);
                 // Any difference from the server's LatestVersion prompts, including when the
                 // installed version is newer. The comparison is plain string inequality.
                 if (response.isSuccess && oldVersion != response.Data.LatestVersion)

@@ -33,9 +33,9 @@ namespace MiviFen.User
         {
             InitializeComponent();
 
-            // RuntimePlatform is already a string, for example "Android" or "iOS". This value is
-            // sent as the device type on login.
-            DeviceType = Device.RuntimePlatform.ToString();
+            // RuntimePlatform is, for example, "Android" or "iOS". This value is sent as the device
+            // type on login.
+            DeviceType = Device.RuntimePlatform;
 
             // The push token is read once, when the page is built, and that value is sent with the
             // login request.
@@ -67,12 +67,12 @@ namespace MiviFen.User
                     if (Device.RuntimePlatform == "Android")
                     {
                         DependencyService.Get<ILocSettings>().OpenSettings();
-                        var l1 = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
-                        if (l1 != PermissionStatus.Granted)
+                        var permissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
+                        if (permissionStatus != PermissionStatus.Granted)
                         {
                             try
                             {
-                                var requestLocation = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Location);
+                                await CrossPermissions.Current.RequestPermissionsAsync(Permission.Location);
                             }
                             catch (System.Threading.Tasks.TaskCanceledException)
                             {
@@ -91,12 +91,12 @@ namespace MiviFen.User
             }
             else
             {
-                var l1 = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
-                if (l1 != PermissionStatus.Granted)
+                var permissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
+                if (permissionStatus != PermissionStatus.Granted)
                 {
                     try
                     {
-                        var requestLocation = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Location);
+                        await CrossPermissions.Current.RequestPermissionsAsync(Permission.Location);
                     }
                     catch (System.Threading.Tasks.TaskCanceledException)
                     {
@@ -239,13 +239,10 @@ namespace MiviFen.User
                     await Navigation.RemovePopupPageAsync(loader);
                     return;
                 }
-                ResponseObj<Customer> response = new ResponseObj<Customer>();
-
-                response = await service.CustomerLogin(mobile,token,DeviceType);
+                ResponseObj<Customer> response = await service.CustomerLogin(mobile,token,DeviceType);
 
                 if (response.isSuccess)
                 {
-                    customer = new Customer();
                     customer = response.Data;
 
                     var userdata = JsonConvert.SerializeObject(customer);
@@ -321,15 +318,11 @@ namespace MiviFen.User
                         {
                             var result = await response1.Content.ReadAsStringAsync();
 
-                            var obj = new Models.LocationModel.RootObject();
-
-                            obj = JsonConvert.DeserializeObject<Models.LocationModel.RootObject>(result);
-
-                            Models.LocationModel.Result results = new Models.LocationModel.Result();
+                            var obj = JsonConvert.DeserializeObject<Models.LocationModel.RootObject>(result);
 
                             // FirstOrDefault gives null when the geocoder returns no results. The
                             // lines below read place_id and formatted_address from this value.
-                            results = obj.results?.FirstOrDefault();
+                            Models.LocationModel.Result results = obj.results?.FirstOrDefault();
                             var place = await SearchModel.Places.GetPlace(results.place_id, service.apikey);
 
                             // Mobile comes from the customer set by a successful login.

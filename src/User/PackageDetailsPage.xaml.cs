@@ -85,11 +85,9 @@ namespace MiviFen.User
         {
             try
             {
-                ResponseObj<List<Category>> response = new ResponseObj<List<Category>>();
-                response = await service.GetAllCategory();
+                ResponseObj<List<Category>> response = await service.GetAllCategory();
                 if (response.isSuccess)
                 {
-                    categorylist = new List<Category>();
                     categorylist = response.Data;
                     
                 }
@@ -167,20 +165,18 @@ namespace MiviFen.User
                 if (response.IsSuccessStatusCode)
                 {
                     var json = await response.Content.ReadAsStringAsync();
-                    new MiviFen.Models.LocationModel.RootObject();
-                    var Locationpredictions = JsonConvert.DeserializeObject<MiviFen.Models.LocationModel.RootObject>(json);
-                    MiviFen.Models.LocationModel.Result Locations = new Models.LocationModel.Result();
-                    Locations = Locationpredictions.results?.FirstOrDefault();
+                    var geocodeResponse = JsonConvert.DeserializeObject<MiviFen.Models.LocationModel.RootObject>(json);
+                    MiviFen.Models.LocationModel.Result firstResult = geocodeResponse.results?.FirstOrDefault();
                     // Case-sensitive substring test on the first geocode result only. If the
-                    // results are empty, Locations is null, and the exception is swallowed by the
+                    // results are empty, firstResult is null, and the exception is swallowed by the
                     // empty catch below. Lat, Long and Address then stay as cleared by the slot
                     // tap.
-                    if (!Locations.formatted_address.Contains("Hyderabad"))
+                    if (!firstResult.formatted_address.Contains("Hyderabad"))
                     {
                         await DisplayAlert("Sorry", "Currently Delivery Service available in Hyderabad Only", "Ok");
                         return;
                     }
-                    var locationData = await SearchModel.Places.GetPlace(Locations.place_id, service.apikey);
+                    var locationData = await SearchModel.Places.GetPlace(firstResult.place_id, service.apikey);
                     // Coordinates and address are stored only after the city check passes, so
                     // Submit saves the last accepted position, not the last camera position.
                     Lat = e.Position.Target.Latitude.ToString();
@@ -340,8 +336,7 @@ namespace MiviFen.User
                 customerOrderModel.PickupPoint = pickup;
                 customerOrderModel.DeliveryPoint = delivery;
                 customerOrderModel.CustomerOrder = customerOrder;
-                ResponseObj<CustomerOrderDetailsModel> response = new ResponseObj<CustomerOrderDetailsModel>();
-                response = await service.CreateOrder(customerOrderModel);
+                ResponseObj<CustomerOrderDetailsModel> response = await service.CreateOrder(customerOrderModel);
                 // On success the server's order details go straight to PaymentPage. On failure
                 // with no connection the loader is removed and the method returns. Otherwise the
                 // message is shown and HomePage is pushed.
@@ -428,8 +423,7 @@ namespace MiviFen.User
                 customerOrderModel.PickupPoint = pickup;
                 customerOrderModel.DeliveryPoint = delivery;
                 customerOrderModel.CustomerOrder = customerOrder;
-                ResponseObj<CustomerOrderDetailsModel> response = new ResponseObj<CustomerOrderDetailsModel>();
-                response = await service.CreateOrder(customerOrderModel);
+                ResponseObj<CustomerOrderDetailsModel> response = await service.CreateOrder(customerOrderModel);
                 if (response.isSuccess)
                 {
                     customerOrderDetail = response.Data;

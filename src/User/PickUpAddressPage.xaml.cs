@@ -50,13 +50,9 @@ namespace MiviFen.User
             {
                 var data = Application.Current.Properties["UserData"].ToString();
 
-                Customer customer = new Customer();
+                Customer customer = JsonConvert.DeserializeObject<Customer>(data);
 
-                customer = JsonConvert.DeserializeObject<Customer>(data);
-
-                var response = new ResponseObj<CustomerAddressModel>();
-
-                response = await service.GetCustomerAddressByCustomerId(customer.CustomerId);
+                var response = await service.GetCustomerAddressByCustomerId(customer.CustomerId);
 
                 if (response.isSuccess) {
 
@@ -171,41 +167,37 @@ namespace MiviFen.User
 
                 // Reverse-geocodes the map centre at the moment the camera stops, because the
                 // fixed pin image sits over the centre of the map row and marks that spot.
-                var baseURL = service.mapsUrl + "maps/api/geocode/json?latlng="
+                var url = service.mapsUrl + "maps/api/geocode/json?latlng="
                     + e.Position.Target.Latitude.ToString(CultureInfo.InvariantCulture) + "," + e.Position.Target.Longitude.ToString(CultureInfo.InvariantCulture)
                     + "&key=" + service.apikey;
 
-                var response = await client.GetAsync(baseURL);
+                var response = await client.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
                 {
                     var data = await response.Content.ReadAsStringAsync();
 
-                    var rootObject = new LocationModel.RootObject();
-
-                    rootObject = JsonConvert.DeserializeObject<LocationModel.RootObject>(data);
-
-                    var place = new LocationModel.Result();
+                    var rootObject = JsonConvert.DeserializeObject<LocationModel.RootObject>(data);
 
                     // Only the first geocoding result is used. Its place_id is looked up again
                     // through Places so the stored address is that place's formatted address.
-                    place = rootObject.results?.FirstOrDefault();
+                    var firstResult = rootObject.results?.FirstOrDefault();
 
                     // Only geocoded spots whose formatted address contains "Hyderabad" are
                     // accepted. On rejection the stored address and the entry text keep their
                     // previous values, so the form still holds the last accepted spot.
-                    if (!place.formatted_address.Contains("Hyderabad")) {
+                    if (!firstResult.formatted_address.Contains("Hyderabad")) {
                         await DisplayAlert("Sorry", "Currently Delivery Service available in Hyderabad Only", "Ok");
                         return;
                     }
 
                     // The coordinates saved are the camera target, not the place's own
                     // coordinates, so the pickup point is exactly where the pin was left.
-                    Place p = await Places.GetPlace(place.place_id, service.apikey);
+                    Place place = await Places.GetPlace(firstResult.place_id, service.apikey);
 
                     pickUpAddresss.Lat = e.Position.Target.Latitude.ToString();
                     pickUpAddresss.Long = e.Position.Target.Longitude.ToString();
-                    pickUpAddresss.Address = p.FormattedAddress;
+                    pickUpAddresss.Address = place.FormattedAddress;
 
                     addressEntry.Text = pickUpAddresss.Address;
                 }
@@ -325,25 +317,21 @@ namespace MiviFen.User
 
                 var client = new HttpClient();
 
-                var baseURL = service.mapsUrl + "maps/api/geocode/json?latlng="
+                var url = service.mapsUrl + "maps/api/geocode/json?latlng="
                     + location.Latitude.ToString(CultureInfo.InvariantCulture) + "," + location.Longitude.ToString(CultureInfo.InvariantCulture)
                     + "&key=" + service.apikey;
 
-                var response = await client.GetAsync(baseURL);
+                var response = await client.GetAsync(url);
 
                 if (response.IsSuccessStatusCode)
                 {
                     var data = await response.Content.ReadAsStringAsync();
 
-                    var rootObject = new LocationModel.RootObject();
+                    var rootObject = JsonConvert.DeserializeObject<LocationModel.RootObject>(data);
 
-                    rootObject = JsonConvert.DeserializeObject<LocationModel.RootObject>(data);
+                    var firstResult = rootObject.results?.FirstOrDefault();
 
-                    var place = new LocationModel.Result();
-
-                    place = rootObject.results?.FirstOrDefault();
-
-                    if (!place.formatted_address.Contains("Hyderabad"))
+                    if (!firstResult.formatted_address.Contains("Hyderabad"))
                     {
                         await DisplayAlert("Sorry", "Currently Delivery Service available in Hyderabad Only", "Ok");
                         // The loader is removed here because this early return skips the removal
@@ -353,11 +341,11 @@ namespace MiviFen.User
                     }
 
 
-                    Place p = await Places.GetPlace(place.place_id, service.apikey);
+                    Place place = await Places.GetPlace(firstResult.place_id, service.apikey);
 
                     pickUpAddresss.Lat = location.Latitude.ToString();
                     pickUpAddresss.Long = location.Longitude.ToString();
-                    pickUpAddresss.Address = p.FormattedAddress;
+                    pickUpAddresss.Address = place.FormattedAddress;
 
 
                     map.MoveToRegion(MapSpan.FromCenterAndRadius(new Position(Convert.ToDouble(pickUpAddresss.Lat), Convert.ToDouble(pickUpAddresss.Long)), Distance.FromMiles(0.1)));

@@ -72,7 +72,7 @@ namespace MiviFen.User
                 MaxLength = 10,
                 Keyboard = Keyboard.Numeric
             };
-            var pass = new MyEntry
+            var nameEntry = new MyEntry
             {
                 Placeholder = " Name (Optional)",
                 TextColor = Color.FromHex("#4BC25A"),
@@ -140,7 +140,7 @@ namespace MiviFen.User
             }
             else
             {
-                stack.Children.Add(pass);
+                stack.Children.Add(nameEntry);
                 stack.Children.Add(mobile);
                 stack.Children.Add(referal);
                 stack.Children.Add(btnOtp);
@@ -246,8 +246,7 @@ namespace MiviFen.User
                     await Navigation.RemovePopupPageAsync(loader);
                     return;
                 }
-                var data = new ResponseObj<OTPMobileVerification>();
-                data = await service.VerifyMobileNo(mobileNo, name);
+                var data = await service.VerifyMobileNo(mobileNo, name);
 
                 if (data.isSuccess)
                 {
@@ -290,12 +289,10 @@ namespace MiviFen.User
                 customerObj.Otp = ((MainStack.Children[1] as StackLayout).Children[2]as MyEntry).Text;
                 customerObj.ReferalCode = referalCode;
                 customerObj.DeviceID = CrossFirebasePushNotification.Current.Token;
-                customerObj.DeviceType = Device.RuntimePlatform.ToString();
-                ResponseObj<Customer> response = new ResponseObj<Customer>();
-                response = await service.CreateCustomer(customerObj);
+                customerObj.DeviceType = Device.RuntimePlatform;
+                ResponseObj<Customer> response = await service.CreateCustomer(customerObj);
                 if (response.isSuccess)
                 {
-                    customer = new Customer();
                     customer = response.Data;
                     var serialize = JsonConvert.SerializeObject(customer);
                     // Clearing first means no data from an earlier user remains. It also means the
@@ -344,21 +341,19 @@ namespace MiviFen.User
             // The permission is checked again because the geolocator call needs it.
             if (await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location) == PermissionStatus.Granted)
             {
-                var locator = await Plugin.Geolocator.CrossGeolocator.Current.GetPositionAsync();
+                var position = await Plugin.Geolocator.CrossGeolocator.Current.GetPositionAsync();
                 var client = new HttpClient();
                 var Url = service.mapsUrl + "maps/api/geocode/json" +
-                    "?latlng=" + locator.Latitude.ToString(CultureInfo.InvariantCulture) + "," + locator.Longitude.ToString(CultureInfo.InvariantCulture) +
+                    "?latlng=" + position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture) +
                     "&key=" + service.apikey;
                 var response = await client.GetAsync(Url);
                 if (response.IsSuccessStatusCode)
                 {
                     string json = await response.Content.ReadAsStringAsync();
-                    var deserialize = new LocationModel.RootObject();
-                    deserialize = JsonConvert.DeserializeObject<LocationModel.RootObject>(json);
-                    var firstLocation = new LocationModel.Result();
+                    var deserialize = JsonConvert.DeserializeObject<LocationModel.RootObject>(json);
                     // When the geocoder returns no results or a null list, nothing is stored and
                     // sign-up still continues.
-                    firstLocation = deserialize.results?.FirstOrDefault();
+                    var firstLocation = deserialize.results?.FirstOrDefault();
                     if (firstLocation == null)
                     {
                         return;
