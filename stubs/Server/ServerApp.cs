@@ -1,4 +1,4 @@
-// Stands in for the three servers the app calls and that can't be reached here (shared/JOBS.md Part 2):
+// Stands in for the three servers the app calls and that can't be reached here:
 // - the app's back end under /api/ (the endpoints the app calls, each answering HTTP 200 with {isSuccess, Message, Data});
 // - Google's Maps web services under /maps/api/ (reverse geocode, Place Autocomplete, Place Details), from seeded places;
 // - the payment gateway's page /Home/CreatePayment/{id}, a billing stand-in that answers unpaid;

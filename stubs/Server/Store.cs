@@ -1,5 +1,5 @@
 // Stands in for the back end's database: the in-memory state of the server stand-in, loaded at start from
-// seed.json beside the program (shared/JOBS.md 2.4, 2.5). Everything is public and mutable so that a test can
+// seed.json beside the program. Everything is public and mutable so that a test can
 // read the printed OTP, mark an order paid, set an order's status 5-8 or assign the delivery hero.
 using System.Globalization;
 using System.Text.Json;
@@ -103,7 +103,7 @@ public class Store
         known.UsedAt = DateTime.Now;
     }
 
-    // ---- pricing (JOBS.md 2.2) ----
+    // ---- pricing ----
     public static double Km(double lat1, double lon1, double lat2, double lon2)
     {
         const double R = 6371.0;

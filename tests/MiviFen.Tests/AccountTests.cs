@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MiviFen.Tests
 {
-    // J1 start and version check, J2 log in, J3 sign up, J15 profile and log out.
+    // Start and version check, log in, sign up, profile and log out.
     public class AccountTests
     {
         const string NewMobile = "9123456789";

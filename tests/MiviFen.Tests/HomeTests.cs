@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MiviFen.Tests
 {
-    // J4 home, J5 search, J12 wallet, J13 offers, J14 notifications.
+    // Home, search, wallet, offers, notifications.
     public class HomeTests
     {
         // The part of the screen from one line on (before the next marker, if given).

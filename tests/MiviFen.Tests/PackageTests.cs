@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MiviFen.Tests
 {
-    // J8 book a package, J9 pay for it, J10 pay online (shared/JOBS.md).
+    // Book a package, pay for it, pay online.
     public class PackageTests
     {
         const string Abids = "17.3930,78.4740", Charminar = "17.3616,78.4747", Bengaluru = "12.9756,77.6050";
